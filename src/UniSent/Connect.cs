@@ -85,8 +85,8 @@ namespace UniSent
         private OutlookItemsEventsClass1 itemsEvents = null;
         System.Collections.Generic.List<OutlookItemsEventsClass1> iList = new System.Collections.Generic.List<OutlookItemsEventsClass1>();
 
-        internal const string sPropName1 = "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/OriginatorMachineName/0x0000001F";
-        internal const string sPropName2 = "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/Author";
+        internal const string sPropOriginatorMachineName = "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/OriginatorMachineName/0x0000001F";
+        internal const string sPropAuthor = "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/Author";
         internal static Outlook.NameSpace oNS;
         internal static string sCurrentUserName;
         Outlook.MAPIFolder fldDefSent = null;
@@ -174,7 +174,7 @@ namespace UniSent
                 {
                     try
                     {
-                        oPA.SetProperty(sPropName1, System.Environment.MachineName);
+                        oPA.SetProperty(sPropOriginatorMachineName, System.Environment.MachineName);
                     }
                     catch { }
                 }

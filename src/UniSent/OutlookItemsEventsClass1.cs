@@ -49,7 +49,7 @@ namespace UniSent
                     {
                         try
                         {
-                            sAppName = oPa.GetProperty(AddinModule.sPropName1).ToString();
+                            sAppName = oPa.GetProperty(AddinModule.sPropOriginatorMachineName).ToString();
                         }
                         catch { }
                     }
@@ -151,7 +151,7 @@ namespace UniSent
                 bRetValue = true;
                 try
                 {
-                    oPa.SetProperty(AddinModule.sPropName2, AddinModule.sCurrentUserName);
+                    oPa.SetProperty(AddinModule.sPropAuthor, AddinModule.sCurrentUserName);
                 }
                 catch { }
             }
