@@ -15,7 +15,7 @@ namespace UniSent
         #region ADXOutlookItemsEvents implementation
         public override void ItemAdd(object Item, object sourceFolder)
         {
-            string sAppName = null;
+            string sOriginatorMachineName = null;
             Outlook.PropertyAccessor oPa = null;
             Outlook.MailItem oMailItem = null;
             Outlook.MeetingItem oMeetItem = null;
@@ -49,13 +49,13 @@ namespace UniSent
                     {
                         try
                         {
-                            sAppName = oPa.GetProperty(AddinModule.sPropOriginatorMachineName).ToString();
+                            sOriginatorMachineName = oPa.GetProperty(AddinModule.sPropOriginatorMachineName).ToString();
                         }
                         catch { }
                     }
                 }
 
-                if (string.Compare(sAppName, sComp, true) != 0)
+                if (string.Compare(sOriginatorMachineName, sComp, true) != 0)
                 {
                     oPa = null;
                 }
@@ -161,7 +161,7 @@ namespace UniSent
         private Outlook.MAPIFolder GetRightSentItemsFolder(Outlook.PropertyAccessor oPa)
         {
             Outlook.Recipient rp = null;
-            Outlook.PropertyAccessor oPaAll = null;
+            Outlook.PropertyAccessor oPaStore = null;
             Outlook.Store oStore = null;
             Outlook.Folders oFols = null;
             Outlook.MAPIFolder oFol = null;
@@ -228,43 +228,43 @@ namespace UniSent
                         catch { }
                         if (oStore != null)
                         {
-                            Outlook.OlExchangeStoreType oExExST = Outlook.OlExchangeStoreType.olPrimaryExchangeMailbox;
+                            Outlook.OlExchangeStoreType oExStoreType = Outlook.OlExchangeStoreType.olPrimaryExchangeMailbox;
                             try
                             {
-                                oExExST = oStore.ExchangeStoreType;
+                                oExStoreType = oStore.ExchangeStoreType;
                             }
                             catch { }
 
-                            if (oExExST == Outlook.OlExchangeStoreType.olExchangeMailbox || oExExST == Outlook.OlExchangeStoreType.olAdditionalExchangeMailbox)
+                            if (oExStoreType == Outlook.OlExchangeStoreType.olExchangeMailbox || oExStoreType == Outlook.OlExchangeStoreType.olAdditionalExchangeMailbox)
                             {
-                                bool bSSSS = oStore.StoreID.Contains("00450078006300680061006E006700650047007500690064002B00");
-                                if (!bSSSS)
+                                bool bExchangeGuidStore = oStore.StoreID.Contains("00450078006300680061006E006700650047007500690064002B00");
+                                if (!bExchangeGuidStore)
                                 {
-                                    string s3 = "";
-                                    oPaAll = null;
+                                    string sStoreEntryID = "";
+                                    oPaStore = null;
                                     try
                                     {
-                                        oPaAll = oStore.PropertyAccessor;
+                                        oPaStore = oStore.PropertyAccessor;
                                     }
                                     catch { }
-                                    if (oPaAll != null)
+                                    if (oPaStore != null)
                                     {
                                         btRetVal = null;
                                         try
                                         {
-                                            btRetVal = (byte[])oPaAll.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x0FFB0102");
+                                            btRetVal = (byte[])oPaStore.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x0FFB0102");
                                         }
                                         catch { }
                                         if (btRetVal != null)
                                         {
                                             try
                                             {
-                                                s3 = System.Text.Encoding.ASCII.GetString(btRetVal).Replace("\0", "").ToUpper();
+                                                sStoreEntryID = System.Text.Encoding.ASCII.GetString(btRetVal).Replace("\0", "").ToUpper();
                                             }
                                             catch { }
                                         }
 
-                                        if (s3.Contains(sSMTP))
+                                        if (sStoreEntryID.Contains(sSMTP))
                                         {
                                             try
                                             {
@@ -283,7 +283,7 @@ namespace UniSent
 
             btRetVal = null;
             AddinModule.NAR(rp);
-            AddinModule.NAR(oPaAll);
+            AddinModule.NAR(oPaStore);
             AddinModule.NAR(oStore);
             AddinModule.NAR(oFols);
             return oFol;
